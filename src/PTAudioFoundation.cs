@@ -325,21 +325,14 @@ namespace PTAudioFoundation
             }
         }
 
-        /// <summary>
-        /// Only stops when beats remain queued, so the last dequeued beat is not stopped by this
-        /// call.
-        /// </summary>
         public void StopSound()
         {
-            if (m_Beats.Count > 0)
+            if (m_pCurBeat == null || !m_pCurBeat.IsPlaying())
             {
-                if (m_pCurBeat == null || !m_pCurBeat.IsPlaying())
-                {
-                    return;
-                }
-
-                m_pCurBeat.StopBeat(m_AudioMgr);
+                return;
             }
+
+            m_pCurBeat.StopBeat(m_AudioMgr);
         }
 
 
