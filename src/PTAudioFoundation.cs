@@ -155,18 +155,18 @@ namespace PTAudioFoundation
 
                         PTBeat beat = new PTBeat();
 
-                        AudioTone[] otone = null;
+                        AudioTone[] otherTones = null;
                         if (curMusicData.m_List[i].m_NodeDatas[j].OtherTones != null && curMusicData.m_List[i].m_NodeDatas[j].OtherTones.Count > 0)
                         {
                             // Copied to an array because InitBeat takes other tones as an array;
                             // null stands for no other tones.
-                            otone = curMusicData.m_List[i].m_NodeDatas[j].OtherTones.ToArray();
+                            otherTones = curMusicData.m_List[i].m_NodeDatas[j].OtherTones.ToArray();
                         }
 
                         beat.InitBeat(
                             curMusicData.m_List[i].m_NodeDatas[j].NodeTime,
                             curMusicData.m_List[i].m_NodeDatas[j].MainTones,
-                            otone,
+                            otherTones,
                             curMusicData.m_List[i].m_NodeDatas[j].DoubleTones);
 
                         m_Beats.Enqueue(beat);
@@ -214,7 +214,7 @@ namespace PTAudioFoundation
                         // becomes held with an infinite ratio.
                         long maxTime = (long)(32f * m_BaseBeat);
                         bool bNoMainTone = false;
-                        bool bNoOductTone = false;
+                        bool bNoOtherTone = false;
 
                         if (curMusicData.m_List[i].m_NodeDatas[j].MainTones == null)
                             bNoMainTone = true;
@@ -222,12 +222,12 @@ namespace PTAudioFoundation
                             bNoMainTone = true;
 
                         if (curMusicData.m_List[i].m_NodeDatas[j].OtherTones == null)
-                            bNoOductTone = true;
+                            bNoOtherTone = true;
                         else if (curMusicData.m_List[i].m_NodeDatas[j].OtherTones.Count == 0)
-                            bNoOductTone = true;
+                            bNoOtherTone = true;
 
                         // A node with neither main nor other tones is a stop beat.
-                        if (bNoMainTone && bNoOductTone)
+                        if (bNoMainTone && bNoOtherTone)
                         {
                             beat.BeatType = 0;      //stop
                         }
