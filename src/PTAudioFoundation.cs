@@ -235,7 +235,7 @@ namespace PTAudioFoundation
                         if (curMusicData.m_List[i].m_NodeDatas[j].NodeTime > maxTime)
                         {
                             beat.BeatType = 2;      // 延长
-                            time = ((float)curMusicData.m_List[i].m_NodeDatas[j].NodeTime) / ((float)maxTime);
+                            time = (float)curMusicData.m_List[i].m_NodeDatas[j].NodeTime / maxTime;
                         }
                         else
                         {
