@@ -19,11 +19,11 @@ namespace PTAudioFoundation
 
     #region Data Struct
 
+    /// <summary>
+    /// Flag values are powers of two so methods can be combined as a bit mask.
+    /// </summary>
     public enum TonePlayMethod
     {
-        /// <summary>
-        /// Flag values are powers of two so methods can be combined as a bit mask.
-        /// </summary>
         StopMark = 1 << 0,       //养个停止符的位置
         Simple = 1 << 1,       //单音
         Chord = 1 << 2,       //和弦：同时发音
